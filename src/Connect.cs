@@ -7,6 +7,7 @@ using Extensibility;
 using Microsoft.Win32;
 using Microsoft.VisualStudio.TeamFoundation.VersionControl;
 using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.CommandBars;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using Microsoft.TeamFoundation.VersionControl.Client;
 
@@ -29,6 +30,38 @@ namespace ClearTfs
         public VersionControlExt VCE { get; set; }
         public Connect()
         {
+        }
+
+        /// <summary>Implements the OnConnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being loaded.</summary>
+        /// <param term='application'>Root object of the host application.</param>
+        /// <param term='connectMode'>Describes how the Add-in is being loaded.</param>
+        /// <param term='addInInst'>Object representing this Add-in.</param>
+        /// <seealso class='IDTExtensibility2' />
+        public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
+        {
+            _applicationObject = (DTE2)application;
+            _addInInstance = (AddIn)addInInst;
+            // The commands and their Tools menu entries are registered once, when the host sets up the add-in's UI.
+            if (connectMode == ext_ConnectMode.ext_cm_UISetup)
+            {
+                Commands2 commands = (Commands2)_applicationObject.Commands;
+                CommandBar menuBarCommandBar = ((CommandBars)_applicationObject.CommandBars)["MenuBar"];
+                CommandBarPopup toolsPopup = (CommandBarPopup)menuBarCommandBar.Controls["Tools"];
+                AddToolsCommand(commands, toolsPopup, "ClearTfs", "ClearTfs", 1);
+                AddToolsCommand(commands, toolsPopup, "JoinProject", "Join Project", 2);
+                AddToolsCommand(commands, toolsPopup, "Rebase", "Rebase", 3);
+                AddToolsCommand(commands, toolsPopup, "Deliver", "Deliver", 4);
+            }
+        }
+
+        /// <summary>Registers the command ClearTfs.Connect.name and places it on the Tools menu.</summary>
+        private void AddToolsCommand(Commands2 commands, CommandBarPopup toolsPopup, string name, string buttonText, int position)
+        {
+            object[] contextGUIDS = new object[] { };
+            Command command = commands.AddNamedCommand2(_addInInstance, name, buttonText, buttonText, true, 59, ref contextGUIDS,
+                (int)vsCommandStatus.vsCommandStatusSupported + (int)vsCommandStatus.vsCommandStatusEnabled,
+                (int)vsCommandStyle.vsCommandStylePictAndText, vsCommandControlType.vsCommandControlTypeButton);
+            command.AddControl(toolsPopup.CommandBar, position);
         }
 
         /// <summary>Implements the OnDisconnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being unloaded.</summary>
