@@ -45,7 +45,7 @@ namespace ClearTfs
 		{
 			if(!this.VCE.Explorer.Connected)
 			{
-				MessageBox.Show("ERROR_NOT_CONNECTED", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show(ClearTFS.ERROR_NOT_CONNECTED, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				this.Close();
 				return;
 			}
@@ -111,7 +111,7 @@ namespace ClearTfs
 		{
 			if(!this.VCE.Explorer.Connected)
 			{
-				MessageBox.Show("ERROR_NOT_CONNECTED", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show(ClearTFS.ERROR_NOT_CONNECTED, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				this.Close();
 				return;
 			}
@@ -155,14 +155,14 @@ namespace ClearTfs
 				// A count of zero means nothing was pended, so stop before checking in.
 				if (ret <= 0)
 				{
-					MessageBox.Show("ERROR_FAILED_CREATE_DEV_BRANCH");
+					MessageBox.Show(string.Format(mgr.GetString("ERROR_FAILED_CREATE_DEV_BRANCH"), edDevBranchName.Text));
 					return;
 				}
 
 				// Checks in every pending change in the workspace, not only the new branch.
 				ws.CheckIn(ws.GetPendingChanges(), "Development environment Created");
 				this.Close();
-				MessageBox.Show(mgr.GetString("JOINED_PROJECT"), this.Text);
+				MessageBox.Show(string.Format(mgr.GetString("JOINED_PROJECT"), edDevBranchName.Text, target.project.Name), this.Text);
 
 
 			}
@@ -177,7 +177,7 @@ namespace ClearTfs
 		{
 			if (!this.VCE.Explorer.Connected)
 			{
-				MessageBox.Show("ERROR_NOT_CONNECTED", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show(ClearTFS.ERROR_NOT_CONNECTED, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 
 			try
