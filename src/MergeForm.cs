@@ -185,9 +185,9 @@ namespace ClearTfs
                 if (status.NumConflicts > 0)
                 {
 
-                    // Conflicts are queried recursively under the development branch path in both
-                    // modes.
-                    Conflict[] conflicts = workspace.QueryConflicts(new string[] { ((BranchInfo)this.cmblDevProject.SelectedItem).BranchTo }, true);
+                    // Conflicts are queried recursively under the merge's target: the development
+                    // branch on a Rebase, the source project on a Deliver.
+                    Conflict[] conflicts = workspace.QueryConflicts(new string[] { Deliver ? this.edSourceProject.Text : ((BranchInfo)this.cmblDevProject.SelectedItem).BranchTo }, true);
                     foreach (Conflict conflict in conflicts)
                     {
                         // Conflicts that MergeContent cannot merge are left pending for manual
