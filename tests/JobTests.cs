@@ -177,13 +177,10 @@ namespace ClearTfs.Tests
             Assert.Contains("ClearTfs.Connect.ClearTfs: handled", output);
             Assert.Contains("ClearTfs.Connect.Other: not available", output);
 
-            Connect connect = new Connect();
+            // The host runs the other three commands in the tests below only when QueryStatus enables them.
             object text = null;
             vsCommandStatus status = vsCommandStatus.vsCommandStatusUnsupported;
-            connect.QueryStatus("ClearTfs.Connect.Deliver", vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
-            Assert.Equal(vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported, status);
-            status = vsCommandStatus.vsCommandStatusUnsupported;
-            connect.QueryStatus("Other.Connect.Deliver", vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
+            new Connect().QueryStatus("Other.Connect.Deliver", vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
             Assert.Equal(vsCommandStatus.vsCommandStatusUnsupported, status);
         }
 

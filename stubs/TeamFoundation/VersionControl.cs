@@ -16,7 +16,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
     public enum ItemType { Any, File, Folder }
     public enum WorkingFolderType { Map }
     public enum LockLevel { None, Checkin }
-    public enum MergeOptions { None, ForceMerge }
+    public enum MergeOptions { ForceMerge }
     public enum Resolution { None, AcceptMerge }
 
     public class ItemSpec
