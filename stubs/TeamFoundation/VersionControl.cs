@@ -362,7 +362,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             int from = versionFrom == null ? 0 : versionFrom.Changeset(server);
             int to = versionTo == null ? server.Latest : versionTo.Changeset(server);
             GetStatus status = new GetStatus();
-            foreach (XElement item in server.ItemsAt(sourcePath, recursion, to).Where(i => i.Attribute("folder") == null).ToList())
+            foreach (XElement item in server.ItemsAt(sourcePath, recursion, to).Where(i => i.Attribute("folder") == null))
             {
                 if (!item.Elements("v").Any(v => (int)v.Attribute("cs") >= from && (int)v.Attribute("cs") <= to))
                 {
