@@ -14,7 +14,7 @@ namespace InstallUtil
         /// <summary>InstallUtil [/u] ASSEMBLY</summary>
         public static int Main(string[] args)
         {
-            bool uninstall = args.Length == 2 && (args[0].Equals("/u", StringComparison.OrdinalIgnoreCase) || args[0].Equals("/uninstall", StringComparison.OrdinalIgnoreCase));
+            bool uninstall = args.Length == 2 && args[0].Equals("/u", StringComparison.OrdinalIgnoreCase);
             if (args.Length != (uninstall ? 2 : 1))
             {
                 Console.Error.WriteLine("usage: InstallUtil [/u] ASSEMBLY");
