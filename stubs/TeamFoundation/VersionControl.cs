@@ -16,7 +16,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
     public enum ItemType { Any, File, Folder }
     public enum WorkingFolderType { Map }
     public enum LockLevel { None, Checkin }
-    public enum MergeOptions { ForceMerge }
+    public enum MergeOptions { None, ForceMerge }
     public enum Resolution { None, AcceptMerge }
 
     public class ItemSpec
@@ -348,6 +348,11 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
                     server.Root.Add(item);
                 }
                 item.Add(new XElement("v", new XAttribute("cs", changeset), change.Value));
+                if ((string)change.Attribute("type") == "merge")
+                {
+                    // The merge history: the source changeset this item has taken the source's changes up to.
+                    item.Add(new XElement("merged", new XAttribute("from", (string)change.Attribute("source")), change.Attribute("cs")));
+                }
                 change.Remove();
             }
             server.Save();
@@ -355,7 +360,8 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         }
 
         /// <summary>Pends a merge of each file below the source changed within the versions whose target is mapped: the
-        /// source text where the target is missing or unchanged since the base, a conflict where both changed.</summary>
+        /// source text where the target is missing or unchanged since the base, a conflict where both changed. Unless
+        /// forced, changes the merge history records as merged are left out and the last merged text is the base.</summary>
         public GetStatus Merge(string sourcePath, string targetPath, VersionSpec versionFrom, VersionSpec versionTo, LockLevel lockLevel, RecursionType recursion, MergeOptions mergeOptions)
         {
             VersionControlServer server = VersionControlServer;
@@ -364,12 +370,16 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             GetStatus status = new GetStatus();
             foreach (XElement item in server.ItemsAt(sourcePath, recursion, to).Where(i => i.Attribute("folder") == null))
             {
-                if (!item.Elements("v").Any(v => (int)v.Attribute("cs") >= from && (int)v.Attribute("cs") <= to))
+                string source = (string)item.Attribute("path"), target = Rebased(source, sourcePath, targetPath);
+                XElement merged = mergeOptions == MergeOptions.ForceMerge || server.Find(target) == null ? null
+                    : server.Find(target).Elements("merged").LastOrDefault(m => VersionControlServer.Same((string)m.Attribute("from"), source));
+                int since = merged == null ? from : Math.Max(from, (int)merged.Attribute("cs") + 1);
+                if (!item.Elements("v").Any(v => (int)v.Attribute("cs") >= since && (int)v.Attribute("cs") <= to))
                 {
                     continue;
                 }
-                string source = (string)item.Attribute("path"), target = Rebased(source, sourcePath, targetPath);
-                string theirs = VersionControlServer.VersionAt(item, to).Value, yours = server.TextAt(target, server.Latest), baseText = server.BaseText(source, target);
+                string theirs = VersionControlServer.VersionAt(item, to).Value, yours = server.TextAt(target, server.Latest);
+                string baseText = merged == null ? server.BaseText(source, target) : server.TextAt(source, (int)merged.Attribute("cs"));
                 if (theirs == baseText || theirs == yours || !IsServerPathMapped(target))
                 {
                     continue;
