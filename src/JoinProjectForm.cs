@@ -82,6 +82,7 @@ namespace ClearTfs
 				// on that folder alone.
 				ItemSpec spec = new ItemSpec(string.Format("$/{0}", info.project.Name), RecursionType.None);
 				ItemSet set = versionControl.GetItems(spec, VersionSpec.Latest, DeletedState.NonDeleted, ItemType.Folder, true);
+				cmbBaseline.Items.Clear();
 
 				foreach (Item item in set.Items)
 				{
@@ -210,7 +211,10 @@ namespace ClearTfs
 			try
 			{
 				// Cleared before the lookup so that if no workspace maps this folder and
-				// GetWorkspace throws, ws stays null and OK creates a new workspace.
+				// GetWorkspace throws, ws stays null, the name box is empty and editable, and OK
+				// creates a new workspace.
+				this.edWorkSpaceName.Text = "";
+				this.edWorkSpaceName.Enabled = true;
 				ws = null;
 				ws = versionControl.GetWorkspace(edWorkspaceLoc.Text);
 				this.edWorkSpaceName.Text = ws.DisplayName;

@@ -188,19 +188,31 @@ namespace ClearTfs.Tests
         public void JoinProjectBranchesTheSourceAtTheBaselineIntoANewWorkspace()
         {
             string[] baselines = null;
+            bool nameFree = false;
             string output = Devenv(form =>
             {
+                Choose(form, "ctlProjList", "Main");
+                Choose(form, "ctlProjList", "Dev");
                 Choose(form, "ctlProjList", "Main");
                 baselines = Items(form, "cmbBaseline");
                 Choose(form, "cmbBaseline", "BaseLine_1");
                 Choose(form, "cmbTarget", "Dev");
                 Control<TextBox>(form, "edDevBranchName").Text = "fix1";
-                Control<TextBox>(form, "edWorkspaceLoc").Text = Path.Combine(dir, "join");
-                Control<TextBox>(form, "edWorkSpaceName").Text = "JoinWS";
+                // Typed in the field: the workspace is looked up when the field is left.
+                TextBox location = Control<TextBox>(form, "edWorkspaceLoc"), name = Control<TextBox>(form, "edWorkSpaceName");
+                foreach (string folder in new[] { "dev", "join" })
+                {
+                    form.ActiveControl = location;
+                    location.Text = Path.Combine(dir, folder);
+                    form.ActiveControl = name;
+                }
+                nameFree = name.Enabled && name.Text == "";
+                name.Text = "JoinWS";
                 Control<Button>(form, "btnOK").PerformClick();
             }, "/tfs", stateFile, "/command", "ClearTfs.Connect.JoinProject");
 
             Assert.Equal(new[] { "BaseLine_1" }, baselines);
+            Assert.True(nameFree);
             XElement root = XDocument.Load(stateFile).Root;
             XElement branched = root.Elements("item").Single(i => (string)i.Attribute("path") == "$/Dev/fix1/a.txt");
             Assert.Equal("a", branched.Element("v").Value);
