@@ -144,8 +144,9 @@ namespace ClearTfs
                 {
 
                     LabelVersionSpec labelVerspec;
-                    // The selected label is passed as the start version with a null end version;
-                    // with no label selected, both ends are null.
+                    // The selected label is passed as the end version with a null start version, so
+                    // the merge takes the source up to the baseline; with no label selected, both ends
+                    // are null.
                     if (this.cmbBaseLine.SelectedItem != null)
                     {
                         VersionControlLabel label = ((LabelInfo)this.cmbBaseLine.SelectedItem).Label;
@@ -158,9 +159,7 @@ namespace ClearTfs
 
                     if (VCE.Explorer.Workspace.IsServerPathMapped(mergePath))
                     {
-                        // ForceMerge makes the server take every change in the range, even ones
-                        // the merge history records as already merged.
-                        status = workspace.Merge(this.edSourceProject.Text, mergePath, labelVerspec, null, LockLevel.None, RecursionType.Full, MergeOptions.ForceMerge);
+                        status = workspace.Merge(this.edSourceProject.Text, mergePath, null, labelVerspec, LockLevel.None, RecursionType.Full, MergeOptions.None);
                     }
                     else
                     {
@@ -170,18 +169,23 @@ namespace ClearTfs
                 }
                 else
                 {
-                    if (VCE.Explorer.Workspace.IsServerPathMapped(mergePath))
+                    if (VCE.Explorer.Workspace.IsServerPathMapped(this.edSourceProject.Text))
                     {
                         // deliver the changes
-                        status = workspace.Merge(mergePath, this.edSourceProject.Text, null, null, LockLevel.Checkin, RecursionType.Full, MergeOptions.ForceMerge);
+                        status = workspace.Merge(mergePath, this.edSourceProject.Text, null, null, LockLevel.Checkin, RecursionType.Full, MergeOptions.None);
                     }
                     else
                     {
-                        MessageBox.Show(String.Format(rm.GetString("ERROR_PATH_NOTMAPPED"), mergePath), this.Text);
+                        MessageBox.Show(String.Format(rm.GetString("ERROR_PATH_NOTMAPPED"), this.edSourceProject.Text), this.Text);
                     }
                 }
 
                 Cursor.Current = System.Windows.Forms.Cursors.Default;
+                // No merge ran when the target was not mapped.
+                if (status == null)
+                {
+                    return;
+                }
                 if (status.NumConflicts > 0)
                 {
 

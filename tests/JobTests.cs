@@ -8,6 +8,8 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using ClearTfs;
 using EnvDTE;
+using Microsoft.TeamFoundation.VersionControl.Client;
+using Microsoft.VisualStudio.TeamFoundation.VersionControl;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -271,6 +273,49 @@ namespace ClearTfs.Tests
             Assert.Null(Pending(workspace, "change", "$/Dev/feature/new.txt"));
             Assert.Equal(new[] { Texts.GetString("REBASE_COMPLETE") }, messages);
             Assert.Contains("ClearTfs.Connect.Rebase: handled", output);
+        }
+
+        [Fact]
+        public void RebaseTakesTheSourceUpToTheBaselineAndOnlyWhatIsNotMergedYet()
+        {
+            string[] rebase = { "/tfs", stateFile, "/workspace", "DevWS", "/command", "ClearTfs.Connect.Rebase" };
+            Devenv(form =>
+            {
+                Choose(form, "cmblDevProject", "$/Dev/feature");
+                Choose(form, "cmbBaseLine", "BaseLine_1");
+                Control<Button>(form, "btnStart").PerformClick();
+            }, rebase);
+            Assert.Empty(Workspace("DevWS").Elements("change"));
+
+            Action<Form> latest = form =>
+            {
+                Choose(form, "cmblDevProject", "$/Dev/feature");
+                Control<Button>(form, "btnStart").PerformClick();
+            };
+            Devenv(latest, rebase);
+            Workspace workspace = new VersionControlExt(stateFile, "DevWS").Explorer.Workspace;
+            workspace.CheckIn(workspace.GetPendingChanges(), "Rebased");
+            Devenv(latest, rebase);
+            Assert.Empty(Workspace("DevWS").Elements("change"));
+        }
+
+        [Fact]
+        public void MergesRefuseATargetThatIsNotMapped()
+        {
+            string state = File.ReadAllText(stateFile);
+            Action<Form> start = form =>
+            {
+                Choose(form, "cmblDevProject", "$/Dev/feature");
+                Control<Button>(form, "btnStart").PerformClick();
+            };
+            File.WriteAllText(stateFile, state.Replace("<map server='$/Main'", "<map server='$/Other'"));
+            Devenv(start, "/tfs", stateFile, "/workspace", "DevWS", "/command", "ClearTfs.Connect.Deliver");
+            File.WriteAllText(stateFile, state.Replace("<map server='$/Dev'", "<map server='$/Other'"));
+            Devenv(start, "/tfs", stateFile, "/workspace", "DevWS", "/command", "ClearTfs.Connect.Rebase");
+
+            string notMapped = Texts.GetString("ERROR_PATH_NOTMAPPED");
+            Assert.Equal(new[] { string.Format(notMapped, "$/Main"), string.Format(notMapped, "$/Dev/feature") }, messages);
+            Assert.Empty(Workspace("DevWS").Elements("change"));
         }
 
         [Fact]
