@@ -150,7 +150,7 @@ namespace ClearTfs
                     // When Team Explorer is not connected, no form opens and Handled stays false.
                     if (VCE.Explorer.Connected)
                     {
-                        JoinProjectForm join = new JoinProjectForm(VCE, _applicationObject);
+                        using JoinProjectForm join = new JoinProjectForm(VCE, _applicationObject);
                         DialogResult result = join.ShowDialog();
                         // OK and Cancel both count as handled; any other dialog result leaves
                         // Handled false.
@@ -166,7 +166,7 @@ namespace ClearTfs
                 {
                     // false selects Rebase: merge from the source project into the development
                     // branch.
-                    MergeForm mf = new MergeForm(VCE,_applicationObject,false);
+                    using MergeForm mf = new MergeForm(VCE,_applicationObject,false);
                     // Handled is set only when the dialog returns OK; any other result leaves it
                     // false.
                     if (mf.ShowDialog() == DialogResult.OK)
@@ -180,7 +180,7 @@ namespace ClearTfs
                 {
                     // true selects Deliver: merge from the development branch back into the source
                     // project.
-                    MergeForm mf = new MergeForm(VCE, _applicationObject,true);
+                    using MergeForm mf = new MergeForm(VCE, _applicationObject,true);
                     if (mf.ShowDialog() == DialogResult.OK)
                     {
                         Handled = true;
