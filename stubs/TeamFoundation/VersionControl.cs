@@ -371,8 +371,9 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             foreach (XElement item in server.ItemsAt(sourcePath, recursion, to).Where(i => i.Attribute("folder") == null))
             {
                 string source = (string)item.Attribute("path"), target = Rebased(source, sourcePath, targetPath);
-                XElement merged = mergeOptions == MergeOptions.ForceMerge || server.Find(target) == null ? null
-                    : server.Find(target).Elements("merged").LastOrDefault(m => VersionControlServer.Same((string)m.Attribute("from"), source));
+                XElement targetItem = server.Find(target);
+                XElement merged = mergeOptions == MergeOptions.ForceMerge || targetItem == null ? null
+                    : targetItem.Elements("merged").LastOrDefault(m => VersionControlServer.Same((string)m.Attribute("from"), source));
                 int since = merged == null ? from : Math.Max(from, (int)merged.Attribute("cs") + 1);
                 if (!item.Elements("v").Any(v => (int)v.Attribute("cs") >= since && (int)v.Attribute("cs") <= to))
                 {
