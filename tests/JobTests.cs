@@ -134,6 +134,13 @@ namespace ClearTfs.Tests
             return Control<ComboBox>(form, combo).Items.Cast<object>().Select(i => i.ToString()).ToArray();
         }
 
+        /// <summary>Chooses the development branch $/Dev/feature in the merge form and starts the merge.</summary>
+        private static void StartOnFeature(Form form)
+        {
+            Choose(form, "cmblDevProject", "$/Dev/feature");
+            Control<Button>(form, "btnStart").PerformClick();
+        }
+
         private XElement Workspace(string name)
         {
             return XDocument.Load(stateFile).Root.Elements("workspace").Single(w => (string)w.Attribute("name") == name);
@@ -287,15 +294,10 @@ namespace ClearTfs.Tests
             }, rebase);
             Assert.Empty(Workspace("DevWS").Elements("change"));
 
-            Action<Form> latest = form =>
-            {
-                Choose(form, "cmblDevProject", "$/Dev/feature");
-                Control<Button>(form, "btnStart").PerformClick();
-            };
-            Devenv(latest, rebase);
+            Devenv(StartOnFeature, rebase);
             Workspace workspace = new VersionControlExt(stateFile, "DevWS").Explorer.Workspace;
             workspace.CheckIn(workspace.GetPendingChanges(), "Rebased");
-            Devenv(latest, rebase);
+            Devenv(StartOnFeature, rebase);
             Assert.Empty(Workspace("DevWS").Elements("change"));
         }
 
@@ -303,15 +305,10 @@ namespace ClearTfs.Tests
         public void MergesRefuseATargetThatIsNotMapped()
         {
             string state = File.ReadAllText(stateFile);
-            Action<Form> start = form =>
-            {
-                Choose(form, "cmblDevProject", "$/Dev/feature");
-                Control<Button>(form, "btnStart").PerformClick();
-            };
             File.WriteAllText(stateFile, state.Replace("<map server='$/Main'", "<map server='$/Other'"));
-            Devenv(start, "/tfs", stateFile, "/workspace", "DevWS", "/command", "ClearTfs.Connect.Deliver");
+            Devenv(StartOnFeature, "/tfs", stateFile, "/workspace", "DevWS", "/command", "ClearTfs.Connect.Deliver");
             File.WriteAllText(stateFile, state.Replace("<map server='$/Dev'", "<map server='$/Other'"));
-            Devenv(start, "/tfs", stateFile, "/workspace", "DevWS", "/command", "ClearTfs.Connect.Rebase");
+            Devenv(StartOnFeature, "/tfs", stateFile, "/workspace", "DevWS", "/command", "ClearTfs.Connect.Rebase");
 
             string notMapped = Texts.GetString("ERROR_PATH_NOTMAPPED");
             Assert.Equal(new[] { string.Format(notMapped, "$/Main"), string.Format(notMapped, "$/Dev/feature") }, messages);
