@@ -70,23 +70,23 @@ namespace ClearTfs
                 string allUserPathRoot = System.Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
                 // This is the shared folder Visual Studio scans for .AddIn registration files for
                 // all users.
-                string _addInSubDirectory = Path.Combine(allUserPathRoot, "Application Data\\Microsoft\\MSEnvShared\\Addins");
+                string addInSubDirectory = Path.Combine(allUserPathRoot, "Application Data\\Microsoft\\MSEnvShared\\Addins");
 
-                if (!Directory.Exists(_addInSubDirectory))
+                if (!Directory.Exists(addInSubDirectory))
                 {
-                    Directory.CreateDirectory(_addInSubDirectory);
+                    Directory.CreateDirectory(addInSubDirectory);
                 }
 
                 XmlDocument doc = new XmlDocument();
                 
                 // AssemblyPath is supplied by the install context and points at the installed
                 // add-in assembly.
-                string addinassemblypath = this.Context.Parameters["AssemblyPath"];
+                string addInAssemblyPath = this.Context.Parameters["AssemblyPath"];
      
                 // The .AddIn file must be embedded under the assembly name plus ".ClearTFS.AddIn";
                 // otherwise the stream is null and Load throws, which the catch below reports.
-                string resoursename = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".ClearTFS.AddIn";
-                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resoursename))
+                string resourceName = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".ClearTFS.AddIn";
+                using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                 {
                     doc.Load(stream);
                 }
@@ -102,10 +102,10 @@ namespace ClearTfs
                 {
                     // Every Assembly element is rewritten. This relies on its first child being
                     // the text node that holds the path.
-                    nd.FirstChild.Value = addinassemblypath;
+                    nd.FirstChild.Value = addInAssemblyPath;
                 }
 
-                doc.Save(_addInSubDirectory + "\\ClearTFS.AddIn");
+                doc.Save(addInSubDirectory + "\\ClearTFS.AddIn");
             }
             catch (Exception ex){
                 // The error is shown but not rethrown, so the install continues without the
@@ -123,11 +123,11 @@ namespace ClearTfs
             base.Uninstall(savedState);
             string allUserPathRoot = System.Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
             // Unlike in Install, this path ends with the file name itself.
-            string _addInSubDirectory = Path.Combine(allUserPathRoot, "Application Data\\Microsoft\\MSEnvShared\\Addins\\ClearTFS.AddIn");
+            string addInFile = Path.Combine(allUserPathRoot, "Application Data\\Microsoft\\MSEnvShared\\Addins\\ClearTFS.AddIn");
 
             // File.Delete does not throw when the file is already gone, provided its folder
             // exists.
-            File.Delete(_addInSubDirectory);
+            File.Delete(addInFile);
 
         }
 
