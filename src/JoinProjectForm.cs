@@ -118,7 +118,7 @@ namespace ClearTfs
 			}
 			try
 			{
-				ResourceManager mgr = new ResourceManager("ClearTfs.ClearTFS", System.Reflection.Assembly.GetExecutingAssembly());
+				ResourceManager mgr = ClearTFS.ResourceManager;
 				ProjectInfo src = ctlProjList.SelectedItem as ProjectInfo;
 				ProjectInfo target = cmbTarget.SelectedItem as ProjectInfo;
 				

@@ -39,7 +39,7 @@ namespace ClearTfs
             {
                 throw new ArgumentNullException("Version conrol and app cannot be null");
             }
-            rm = new System.Resources.ResourceManager("ClearTfs.ClearTFS", System.Reflection.Assembly.GetExecutingAssembly());
+            rm = ClearTFS.ResourceManager;
             VCE = vxt;
             _app = app;
             Deliver = deliver;
